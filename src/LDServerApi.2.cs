@@ -94,7 +94,7 @@ namespace ServerHelper
                 Logger.Debugs(code.ToString());
                 Logger.Debugs(e);
             }
-            FireEvent(n, new AsyncEventWithDataArgs<ErrorCode>(code, data: pageCode, sender: strRets));
+            FireEvent(n, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace ServerHelper
                 Logger.Debugs(code.ToString());
                 Logger.Debugs(e);
             }
-            FireEvent(a, new AsyncEventWithDataArgs<ErrorCode>(code, data: pageCode, sender: strRets));
+            FireEvent(a, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
             Logger.Debugs("Login End : 验证联想网盘账号登录");
         }
 
@@ -419,7 +419,7 @@ namespace ServerHelper
                 Logger.Debugs(code.ToString());
                 Logger.Debugs(e);
             }
-            FireEvent(a, new AsyncEventWithDataArgs<ErrorCode>(code, data: pageCode, sender: strRets));
+            FireEvent(a, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
             Logger.Debugs("LoginUseCertification End : 验证联想网盘账号登录");
         }
 

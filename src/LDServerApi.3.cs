@@ -16,7 +16,6 @@ using CommonHelper;
 using CommonHelper.Def;
 using ProgressParam = ServerHelper.Structs.ProgressParam;
 using System.Management;
-using CustomException;
 
 namespace ServerHelper
 {

@@ -8,12 +8,10 @@ using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
 using CommonHelper.Def;
-using CommonHelper.Util;
 using Newtonsoft.Json;
 using ServerHelper.Def;
 using ServerHelper.Enum;
 using ServerHelper.JsonModel;
-using ServerHelper.Util;
 
 namespace ServerHelper
 {

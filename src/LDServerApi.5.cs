@@ -5,9 +5,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
-using CommonCore;
 using CommonHelper.Def;
-using EventHelper;
 using ServerHelper.Def;
 using ServerHelper.Enum;
 using ServerHelper.JsonModel;
@@ -85,16 +83,16 @@ namespace ServerHelper
 
                 if (errCode == ErrorCode.Success)
                 {
-                    FireEvent(j, new AsyncEventWithDataArgs<ErrorCode>(errCode,
-                                      eventObj: pageCode));
+                    FireEvent(l, new AsyncEventWithDataArgs<ErrorCode>(errCode,
+                                      null, false, pageCode));
                 }
                 else
                 {
                     var param1 = new object[1];
                     param1[0] = strRetString;
-                    FireEvent(j, new AsyncEventWithDataArgs<ErrorCode>(errCode,
-                                      eventObj: pageCode,
-                                      getError: param1));
+                    FireEvent(l, new AsyncEventWithDataArgs<ErrorCode>(errCode,
+                                      null, false, pageCode,
+                                      null, param1));
                 }
                 Logger.Debugs("DeleteFodler End...");
             }

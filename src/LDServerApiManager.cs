@@ -1,8 +1,6 @@
 using CommonHelper.Def;
-using CommonHelper.Func;
 using ServerHelper.Def;
 using ServerHelper.Enum;
-using ServerHelper.Func;
 using ServerHelper.JsonModel;
 using ServerHelper.Structs;
 using System;
@@ -580,6 +578,132 @@ namespace ServerHelper
                     OneAttachmentDic[CacheAttachmentSafePath].BlockAttachmentList.Clear();
                     OneAttachmentDic.Remove(CacheAttachmentSafePath);
                 }
+            }
+        }
+        #region 查找块信息
+        /// <summary>
+        /// 根据整个文件缓存路径查找多块线程对应的附件信息
+        /// </summary>
+        OneAttachment FindOneAttachmentDicByCacheSafePath(string attachmentCacheSafePath)
+        {
+            OneAttachment oneAttachment;
+            return OneAttachmentDic.TryGetValue(attachmentCacheSafePath, out oneAttachment) ? oneAttachment : null;
+        }
+
+        /// <summary>
+        /// 根据块缓存路径查找附件块信息
+        /// </summary>
+        BlockAttachment FindOneAttachmentBySingleCacheSafePath(string singleAttachmentCacheSafePath, OneAttachment oneAttachment)
+        {
+            return oneAttachment.BlockAttachmentList.Find(x => x.SingleAttachmentCacheSafePath == singleAttachmentCacheSafePath);
+        }
+
+        /// <summary>
+        /// 根据整个文件缓存路径查找附件的线程信息
+        /// </summary>
+        OneThreadAttachment FindAttachmentThreadDicByAllCacheSafePath(string attachmentCacheSafePath)
+        {
+            OneThreadAttachment oneThreadAttachment;
+            return AttachmentThreadDic.TryGetValue(attachmentCacheSafePath, out oneThreadAttachment) ? oneThreadAttachment : null;
+        }
+
+        /// <summary>
+        /// 根据块缓存路径查找块的线程信息
+        /// </summary>
+        BlockThreadAttachment FindOneThreadAttachmentBySingleCacheSafePath(string singleAttachmentCacheSafePath, OneThreadAttachment oneThreadAttachment)
+        {
+            return oneThreadAttachment.ThreadBlockAttachmentList.Find(x => x.SingleAttachmentCacheSafePath == singleAttachmentCacheSafePath);
+        }
+
+        /// <summary>
+        /// 根据整个文件缓存路径查找等待中的块
+        /// </summary>
+        CacheOneAttachment FindCacheOneAttachementDicByCacheSafePath(string attachmentCacheSafePath)
+        {
+            CacheOneAttachment cacheOneAttachment;
+            return CacheOneAttachementDic.TryGetValue(attachmentCacheSafePath, out cacheOneAttachment) ? cacheOneAttachment : null;
+        }
+
+        /// <summary>
+        /// 根据块缓存路径查找等待中的块信息
+        /// </summary>
+        CacheBlockAttachment FindCacheOneAttachmentBySingleCacheSafePath(string singleAttachmentCacheSafePath, CacheOneAttachment cacheOneAttachment)
+        {
+            return cacheOneAttachment.CacheBlockAttachmentList.Find(x => x.SingleAttachmentCacheSafePath == singleAttachmentCacheSafePath);
+        }
+        #endregion
+
+        /// <summary>
+        /// 上传一块：失败返回 FALL；本块存好而文件还有块未完返回 AWAIT；完成最后一块的线程提交整个文件，成功返回 SUCESS
+        /// </summary>
+        private string PutFileThread(string attachmentCacheSafePath, string attachmentCachePath, Dictionary<string, UploadFileJson> singleUploadFileJsonDic, string saveToSkyPath, string attachmentDisplayName, object mailitemObj, object attachmentObj, long attachmentSize, ref ErrorCode errorCode, Action<ParamBase> progressAction = null)
+        {
+            Logger.Debugs("PutFileThread Begin : 网盘上传附件块 " + attachmentCachePath);
+            try
+            {
+                string content_host_address = this.GetHostContentAddress();
+                if (content_host_address == "")
+                {
+                    errorCode = ErrorCode.FAIL;
+                    Logger.Debugs(" GetHostContentAddress: hostcontent is null");
+                    return States.FALL.ToString();
+                }
+                HOST_CONTENT = content_host_address;
+
+                byte[] buffer = File.ReadAllBytes(attachmentCachePath);
+                string singleAttachmentCacheSafePath = singleUploadFileJsonDic.Keys.First(key => Path.Combine(CachePath, key) == attachmentCachePath);
+                UploadFileJson uploadFileJson = singleUploadFileJsonDic[singleAttachmentCacheSafePath];
+                uploadFileJson.Needed_block = toSha256(buffer);
+                uploadFileJson.AttachmentDisplayName = attachmentDisplayName;
+                uploadFileJson.SaveToSkyPath = saveToSkyPath;
+                uploadFileJson.AttachmentSize = attachmentSize;
+                uploadFileJson.BeginTime = DateTime.Now;
+                uploadFileJson.BeforeTime = DateTime.Now;
+
+                this.GetFileHashCode(uploadFileJson, ref errorCode, 10);
+                if (uploadFileJson.CurrentStates == States.NOEXIST)
+                {
+                    UploadFileHashCode(uploadFileJson, buffer, attachmentDisplayName, mailitemObj, attachmentObj, ref errorCode, progressAction, 100);
+                }
+                if (uploadFileJson.CurrentStates == States.FALL)
+                {
+                    Logger.Debugs("PutFileThread Run : 上传块失败");
+                    return States.FALL.ToString();
+                }
+
+                // 块的完成数与附件总块数比较：块还在陆续加入字典，字典当前的大小不可用
+                lock (OneAttachmentDic)
+                {
+                    OneAttachment oneAttachment = FindOneAttachmentDicByCacheSafePath(attachmentCacheSafePath);
+                    BlockAttachment blockAttachment = FindOneAttachmentBySingleCacheSafePath(singleAttachmentCacheSafePath, oneAttachment);
+                    blockAttachment.UploadState = States.SUCESS;
+                    blockAttachment.UploadIdList.Add(uploadFileJson.Upload_id);
+                    if (oneAttachment.BlockAttachmentList.Count(x => x.UploadState == States.SUCESS) < FindAttachmentThreadDicByAllCacheSafePath(attachmentCacheSafePath).AttachmentCount)
+                    {
+                        Logger.Debugs("PutFileThread End : 块上传成功，等待其他块");
+                        return States.AWAIT.ToString();
+                    }
+                }
+
+                // 字典的插入顺序即块的顺序
+                UploadFileJson commitFileJson = new UploadFileJson()
+                {
+                    Needed_block_list = singleUploadFileJsonDic.Values.Select(x => x.Needed_block).ToList(),
+                    AttachmentSize = attachmentSize,
+                    SaveToSkyPath = saveToSkyPath,
+                    AttachmentDisplayName = attachmentDisplayName
+                };
+                Logger.Debugs("PutFileThread Run : 全部块上传成功，开始提交所有的HashCode");
+                this.CommitFileHashCode(commitFileJson, ref errorCode, 100);
+                Logger.Debugs("PutFileThread End : 提交 " + commitFileJson.CurrentStates);
+                return commitFileJson.CurrentStates == States.SUCESS ? States.SUCESS.ToString() : States.FALL.ToString();
+            }
+            catch (Exception ex)
+            {
+                errorCode = ErrorCode.FAIL;
+                Logger.Debugs("PutFileThread Ex...");
+                Logger.Debugs(ex);
+                return States.FALL.ToString();
             }
         }
         #endregion
