@@ -66,6 +66,7 @@ namespace CloudDriveStandIn
         private readonly JavaScriptSerializer json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
         private readonly TcpListener listener;
         private int counter;
+        private int blockUploads;
 
         public CloudDriveServer(int port, IDictionary<string, string> accountPasswords, long quota = DefaultQuota)
         {
@@ -142,9 +143,10 @@ namespace CloudDriveStandIn
             }
         }
 
-        public int BlockCount
+        /// <summary>How many blocks were sent to chunked_upload and stored.</summary>
+        public int BlockUploadCount
         {
-            get { lock (sync) return blocks.Count; }
+            get { lock (sync) return blockUploads; }
         }
         #endregion
 
@@ -485,6 +487,7 @@ namespace CloudDriveStandIn
             if (uploadId == null || !uploadIds.Contains(uploadId)) return Error(400, "bad_upload_id", "upload id was not issued");
             if (Sha256(body) != hash) return Error(400, "bad_hash", "the block's SHA-256 is not " + hash);
             blocks[hash] = body;
+            blockUploads++;
             return Json(new Dictionary<string, object> { { "status", "success" }, { "upload_id", uploadId }, { "hash", hash } });
         }
 
