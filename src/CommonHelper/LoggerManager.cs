@@ -21,7 +21,7 @@ namespace CommonHelper
         /// <summary>
         /// 日志目录：与 LDServerApi.CachePath 同在应用数据目录下
         /// </summary>
-        public string LogFolder
+        private string LogFolder
         {
             get { return Path.Combine(Path.GetDirectoryName(ServerHelper.LDServerApi.CachePath), "Log"); }
         }
