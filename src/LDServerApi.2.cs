@@ -64,7 +64,8 @@ namespace ServerHelper
                         iStep = dataStream.Read(bufferbyte, 0, bufferbyte.Length);
 
                         int value = (int) (((float) SumCount / (float) len) * 100);
-                        if (updataDelegate != null)
+                        // 没有 Content-Length 时长度为 -1，不报进度
+                        if (updataDelegate != null && len > 0)
                             updataDelegate(new SucessUpdateParam() {SucessCount = value});
                     }
                     stream.Close();
@@ -82,6 +83,7 @@ namespace ServerHelper
                     var response = webex.Response as HttpWebResponse;
                     var sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     strRets = sr.ReadToEnd();
+                    sr.Close();
                 }
                 Logger.Debugs(webex.Status.ToString());
                 Logger.Debugs(webex);
@@ -138,11 +140,11 @@ namespace ServerHelper
                 string URL = "";
                 if (account.Contains('@'))
                 {
-                    aPostData = string.Format("user_slug=email:{0}&password={1}", account, password);
+                    aPostData = string.Format("user_slug=email:{0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                 }
                 else
                 {
-                    aPostData = string.Format("user_slug=mobile:{0}&password={1}", account, password);
+                    aPostData = string.Format("user_slug=mobile:{0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                 }
                 URL = HOST + "v2/user/login";
                 HttpWebRequest request = (HttpWebRequest) WebRequest.Create(URL);
@@ -173,18 +175,18 @@ namespace ServerHelper
                 Stream postData = request.GetRequestStream();
                 postData.Write(postBuffer, 0, postBuffer.Length);
 
-                HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
                 postData.Close();
+                HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
 
                 StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8);
                 strRets = sr.ReadToEnd();
+                sr.Close();
 
                 m_strCookie = wr.Headers[HttpResponseHeader.SetCookie];
                 m_strCookie = m_strCookie.Substring(m_strCookie.IndexOf("X-EVRITRA-SESS-ID="));
                 m_strCookie = m_strCookie.Split(';')[0];
 
                 wr.Close();
-                sr.Close();
             }
             catch (WebException webex)
             {
@@ -194,6 +196,7 @@ namespace ServerHelper
                     var response = webex.Response as HttpWebResponse;
                     var sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     strRets = sr.ReadToEnd();
+                    sr.Close();
 
                     Logger.Debugs(strRets);
                 }
@@ -229,11 +232,11 @@ namespace ServerHelper
                 string URL = "";
                 if (account.Contains('@'))
                 {
-                    aPostData = string.Format("user_slug=email:{0}&password={1}", account, password);
+                    aPostData = string.Format("user_slug=email:{0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                 }
                 else
                 {
-                    aPostData = string.Format("user_slug=mobile:{0}&password={1}", account, password);
+                    aPostData = string.Format("user_slug=mobile:{0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                 }
                 URL = HOST + "v2/user/login";
                 HttpWebRequest request = (HttpWebRequest) WebRequest.Create(URL);
@@ -264,18 +267,18 @@ namespace ServerHelper
                 Stream postData = request.GetRequestStream();
                 postData.Write(postBuffer, 0, postBuffer.Length);
 
-                HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
                 postData.Close();
+                HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
 
                 StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8);
                 strRets = sr.ReadToEnd();
+                sr.Close();
 
                 m_strCookie = wr.Headers[HttpResponseHeader.SetCookie];
                 m_strCookie = m_strCookie.Substring(m_strCookie.IndexOf("X-EVRITRA-SESS-ID="));
                 m_strCookie = m_strCookie.Split(';')[0];
 
                 wr.Close();
-                sr.Close();
 
                 var arrCookie = m_strCookie.Split('=');
                 var sess_id = arrCookie[arrCookie.Count() - 1];
@@ -292,6 +295,7 @@ namespace ServerHelper
                     var response = webex.Response as HttpWebResponse;
                     var sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     strRets = sr.ReadToEnd();
+                    sr.Close();
 
                     Logger.Debugs(strRets);
                 }
@@ -323,11 +327,11 @@ namespace ServerHelper
                 string URL = "";
                 if (account.Contains('@'))
                 {
-                    aPostData = string.Format("username={0}&password={1}", account, password);
+                    aPostData = string.Format("username={0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                 }
                 else
                 {
-                    aPostData = string.Format("username={0}&password={1}", account, password);
+                    aPostData = string.Format("username={0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                 }
                 URL = HOSTCERTIFICATION + "oauth/callback?source=win";
 
@@ -371,11 +375,12 @@ namespace ServerHelper
                     Stream postData = request.GetRequestStream();
                     postData.Write(postBuffer, 0, postBuffer.Length);
 
-                    HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
                     postData.Close();
+                    HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
 
                     StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8);
                     strRets = sr.ReadToEnd();
+                    sr.Close();
 
                     //返回参数校验
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -392,7 +397,6 @@ namespace ServerHelper
                     }
 
                     wr.Close();
-                    sr.Close();
                 }
             }
             catch (WebException webex)
@@ -403,6 +407,7 @@ namespace ServerHelper
                     var response = webex.Response as HttpWebResponse;
                     var sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     strRets = sr.ReadToEnd();
+                    sr.Close();
 
                     Logger.Debugs(strRets);
                 }
@@ -441,11 +446,11 @@ namespace ServerHelper
                     string URL = "";
                     if (account.Contains('@'))
                     {
-                        aPostData = string.Format("username={0}&password={1}", account, password);
+                        aPostData = string.Format("username={0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                     }
                     else
                     {
-                        aPostData = string.Format("username={0}&password={1}", account, password);
+                        aPostData = string.Format("username={0}&password={1}", HttpUtility.UrlEncode(account), HttpUtility.UrlEncode(password));
                     }
                     URL = HOSTCERTIFICATION + "oauth/callback?source=win";
                     HttpWebRequest request = null;
@@ -485,11 +490,12 @@ namespace ServerHelper
                         Stream postData = request.GetRequestStream();
                         postData.Write(postBuffer, 0, postBuffer.Length);
 
-                        HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
                         postData.Close();
+                        HttpWebResponse wr = (HttpWebResponse) request.GetResponse();
 
                         StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8);
                         strRets = sr.ReadToEnd();
+                        sr.Close();
 
                        //返回参数校验
                         JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -506,13 +512,20 @@ namespace ServerHelper
                         }
 
                         wr.Close();
-                        sr.Close();
 
-                        var arrCookie = m_strCookie.Split('=');
-                        var sess_id = arrCookie[arrCookie.Count() - 1];
+                        // 认证失败时不用上一次登录的会话，转到登录页
+                        if (code == ErrorCode.Success)
+                        {
+                            var arrCookie = m_strCookie.Split('=');
+                            var sess_id = arrCookie[arrCookie.Count() - 1];
 
-                        var loginURL = string.Format("{0}/index/api_login/{1}", HOSTCERTIFICATION, sess_id);
-                        System.Diagnostics.Process.Start(loginURL);
+                            var loginURL = string.Format("{0}/index/api_login/{1}", HOSTCERTIFICATION, sess_id);
+                            System.Diagnostics.Process.Start(loginURL);
+                        }
+                        else
+                        {
+                            System.Diagnostics.Process.Start("https://box.evritra.com/user/signin");
+                        }
                     }
                 }
                 catch (WebException webex)
@@ -523,6 +536,7 @@ namespace ServerHelper
                         var response = webex.Response as HttpWebResponse;
                         var sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                         strRets = sr.ReadToEnd();
+                        sr.Close();
 
                         Logger.Debugs(strRets);
                     }

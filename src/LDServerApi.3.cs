@@ -541,7 +541,7 @@ namespace ServerHelper
                 req.Credentials = CredentialCache.DefaultCredentials;
                 req.KeepAlive = false;
                 req.ProtocolVersion = HttpVersion.Version11;
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
                 if (WEBPROXY != null)
                 {
@@ -557,9 +557,9 @@ namespace ServerHelper
                 Stream writer = req.GetRequestStream();
                 writer.Write(bData, 0, bData.Length);
 
-                WebResponse myResponse = req.GetResponse();
-
                 writer.Close();
+
+                WebResponse myResponse = req.GetResponse();
 
                 StreamReader sr = new StreamReader(myResponse.GetResponseStream(), System.Text.Encoding.UTF8);
 
@@ -576,6 +576,7 @@ namespace ServerHelper
                     HttpWebResponse httpResponse = (HttpWebResponse)ex.Response;
                     StreamReader sMyStrem = new StreamReader(httpResponse.GetResponseStream(), Encoding.UTF8);
                     result = sMyStrem.ReadToEnd();
+                    sMyStrem.Close();
                     Logger.Debugs(result);
                 }
 
@@ -594,14 +595,14 @@ namespace ServerHelper
             try
             {
                 Logger.Debugs("ValidateShareLinkExist Begin...");
-                string strURL = HOST + "v2/delivery/get/databox" + URLEncode(strFileName);
+                string strURL = HOST + "v2/delivery/get/databox" + strFileName;
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strURL);
                 ServicePointManager.ServerCertificateValidationCallback = this.CheckValidationResult;
                 req.Credentials = CredentialCache.DefaultCredentials;
                 req.KeepAlive = false;
                 req.ProtocolVersion = HttpVersion.Version11;
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
                 if (WEBPROXY != null)
                 {
@@ -628,6 +629,7 @@ namespace ServerHelper
                     HttpWebResponse httpResponse = (HttpWebResponse)ex.Response;
                     StreamReader sMyStrem = new StreamReader(httpResponse.GetResponseStream(), Encoding.UTF8);
                     strResult = sMyStrem.ReadToEnd();
+                    sMyStrem.Close();
                     Logger.Debugs(strResult);
                     strResult = "noexist";
 
@@ -663,7 +665,7 @@ namespace ServerHelper
             req.Credentials = CredentialCache.DefaultCredentials;
             req.KeepAlive = false;
             req.ProtocolVersion = HttpVersion.Version11;
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
             if (WEBPROXY != null)
             {
@@ -680,7 +682,8 @@ namespace ServerHelper
 
             StreamReader sr = new StreamReader(myResponse.GetResponseStream(), Encoding.UTF8);
             strResult = sr.ReadToEnd();
-
+            myResponse.Close();
+            sr.Close();
 
             JavaScriptSerializer js = new JavaScriptSerializer();
             FileContentJson jsonModel = js.Deserialize<FileContentJson>(strResult);

@@ -111,6 +111,7 @@ namespace ServerHelper
                     HttpWebResponse httpWebResponse = (HttpWebResponse)ex.Response;
                     StreamReader readStream = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8);
                     returnInfo = readStream.ReadToEnd();
+                    readStream.Close();
                 }
 
                 downloadUrl = "";
@@ -168,6 +169,7 @@ namespace ServerHelper
                         httpWebResponse.GetResponseStream(), Encoding.UTF8);
 
                     strGetAccountInfo = readStream.ReadToEnd();
+                    readStream.Close();
                 }
 
                 Logger.Debugs(ex.Status.ToString());
@@ -225,6 +227,7 @@ namespace ServerHelper
                         httpWebResponse.GetResponseStream(), Encoding.UTF8);
 
                     strGetUserInfo = readStream.ReadToEnd();
+                    readStream.Close();
                 }
 
                 Logger.Debugs(ex.Status.ToString());
@@ -263,8 +266,6 @@ namespace ServerHelper
             string strSort = "desc";
             PageCode pagecode = (PageCode)param[3];
             ErrorCode returnCode = ErrorCode.Success;
-            // Only WebException is caught here. Any other exception escapes, and then no event is
-            // raised.
             try
             {
                 string strGuid = Guid.NewGuid().ToString();
@@ -301,6 +302,13 @@ namespace ServerHelper
                 Logger.Debugs(ex.Status.ToString());
                 Logger.Debugs(ex);
             }
+            catch (Exception ex)
+            {
+                returnCode = ErrorCode.FAIL;
+                strGetTreeInfo = "";
+                Logger.Debugs("GetTreeInfo Ex...");
+                Logger.Debugs(ex);
+            }
 
             // The event data is { response text, param[0] }, which lets the listener match the
             // listing to its request.
@@ -315,9 +323,8 @@ namespace ServerHelper
 
         /// <summary>
         /// param[0] is the local path, param[1] the remote path, param[2] whether it is a folder,
-        /// param[3] the PageCode, param[4] a tag passed back, and param[5] the link expiry. There
-        /// is no try block, so a failed deserialization or a null link escapes before the event is
-        /// raised.
+        /// param[3] the PageCode, param[4] a tag passed back, and param[5] the link expiry. A
+        /// failed link still raises the event, with ProtocolError or FAIL.
         /// </summary>
         private void GetShareInfo(params object[] param)
         {
@@ -332,37 +339,49 @@ namespace ServerHelper
             string strDownloadUrl = "";
             string strPreviewUrl = "";
             FileContentJson content_link = null;
-            if (isfolder)
+            try
             {
-                // For a folder, the share link is created from param[0], not from the remote path.
-                strShareLink = CreateShareLink(strlocalpath, ref returnCode, expiry);
-                JavaScriptSerializer jss = new JavaScriptSerializer();
-                ShareLinkJson sharelink_content = jss.Deserialize<ShareLinkJson>(strShareLink);
-                var strLocalPaths = path.Split('/');
-                var strLocalFileName = strLocalPaths[strLocalPaths.Count() - 1];
-                strDownloadUrl = sharelink_content.url.ToString();
-            }
-            else
-            {
-                strShareLink = CreateShareLink(path, ref returnCode, expiry);
-                JavaScriptSerializer jss = new JavaScriptSerializer();
-                ShareLinkJson sharelink_content = jss.Deserialize<ShareLinkJson>(strShareLink);
-                var strLocalPaths = path.Split('/');
-                var strLocalFileName = strLocalPaths[strLocalPaths.Count() - 1];
-                // For a file without a password, the direct download and preview URLs come from
-                // the link's content. For a password-protected file, both fall back to the share
-                // page URL.
-                if (sharelink_content.Has_password != true)
+                if (isfolder)
                 {
-                    content_link = GetContentLink(sharelink_content.Code, strLocalFileName, sharelink_content.Password.ToString());
-                    strDownloadUrl = content_link.Download_url;
-                    strPreviewUrl = content_link.Preview_url;
+                    // For a folder, the share link is created from param[0], not from the remote path.
+                    strShareLink = CreateShareLink(strlocalpath, ref returnCode, expiry);
+                    JavaScriptSerializer jss = new JavaScriptSerializer();
+                    ShareLinkJson sharelink_content = jss.Deserialize<ShareLinkJson>(strShareLink);
+                    var strLocalPaths = path.Split('/');
+                    var strLocalFileName = strLocalPaths[strLocalPaths.Count() - 1];
+                    strDownloadUrl = sharelink_content.url.ToString();
                 }
                 else
                 {
-                    strDownloadUrl = sharelink_content.url.ToString();
-                    strPreviewUrl = sharelink_content.url.ToString();
+                    strShareLink = CreateShareLink(path, ref returnCode, expiry);
+                    JavaScriptSerializer jss = new JavaScriptSerializer();
+                    ShareLinkJson sharelink_content = jss.Deserialize<ShareLinkJson>(strShareLink);
+                    var strLocalPaths = path.Split('/');
+                    var strLocalFileName = strLocalPaths[strLocalPaths.Count() - 1];
+                    // For a file without a password, the direct download and preview URLs come from
+                    // the link's content. For a password-protected file, both fall back to the share
+                    // page URL.
+                    if (sharelink_content.Has_password != true)
+                    {
+                        content_link = GetContentLink(sharelink_content.Code, strLocalFileName, sharelink_content.Password.ToString());
+                        strDownloadUrl = content_link.Download_url;
+                        strPreviewUrl = content_link.Preview_url;
+                    }
+                    else
+                    {
+                        strDownloadUrl = sharelink_content.url.ToString();
+                        strPreviewUrl = sharelink_content.url.ToString();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                if (returnCode != ErrorCode.ProtocolError)
+                {
+                    returnCode = ErrorCode.FAIL;
+                }
+                Logger.Debugs("GetShareInfo Ex...");
+                Logger.Debugs(ex);
             }
 
             // The event data is { share JSON, download URL, tag, preview URL }.
@@ -414,6 +433,7 @@ namespace ServerHelper
                         httpWebResponse.GetResponseStream(), Encoding.UTF8);
 
                     content = readStream.ReadToEnd();
+                    readStream.Close();
                 }
 
                 Logger.Debugs(ex.Status.ToString());
@@ -504,6 +524,7 @@ namespace ServerHelper
                         httpWebResponse.GetResponseStream(), Encoding.UTF8);
 
                     returnInfo = readStream.ReadToEnd();
+                    readStream.Close();
                 }
 
                 Logger.Debugs(ex.Status.ToString());
@@ -583,6 +604,7 @@ namespace ServerHelper
                             httpWebResponse.GetResponseStream(), Encoding.UTF8);
 
                         returnInfo = readStream.ReadToEnd();
+                        readStream.Close();
                     }
 
                     Logger.Debugs(ex.Status.ToString());
@@ -666,8 +688,8 @@ namespace ServerHelper
                     // sends the request.
                     Stream myrequeststream = request.GetRequestStream();
                     myrequeststream.Write(data, 0, data.Length);
-                    WebResponse response = request.GetResponse();
                     myrequeststream.Close();
+                    WebResponse response = request.GetResponse();
                     StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     returnInfo = sr.ReadToEnd();
                     response.Close();
@@ -683,6 +705,7 @@ namespace ServerHelper
                             httpWebResponse.GetResponseStream(), Encoding.UTF8);
 
                         returnInfo = readStream.ReadToEnd();
+                        readStream.Close();
                     }
 
                     Logger.Debugs(ex.Status.ToString());

@@ -38,7 +38,7 @@ namespace ServerHelper
                     httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
                     httpWebRequest.KeepAlive = false;
                     httpWebRequest.ProtocolVersion = HttpVersion.Version11;
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                     if (WEBPROXY != null)
                     {
@@ -53,8 +53,8 @@ namespace ServerHelper
                     Stream newStream = httpWebRequest.GetRequestStream();
                     newStream.Write(myWriteBuffer, 0, myWriteBuffer.Length);
 
-                    WebResponse myWebResponse = httpWebRequest.GetResponse();
                     newStream.Close();
+                    WebResponse myWebResponse = httpWebRequest.GetResponse();
                     StreamReader sr = new StreamReader(myWebResponse.GetResponseStream(), Encoding.UTF8);
 
                     strRetString = sr.ReadToEnd();
@@ -69,6 +69,7 @@ namespace ServerHelper
                         var rsp = e.Response as HttpWebResponse;
                         var sr = new StreamReader(rsp.GetResponseStream(), Encoding.UTF8);
                         strRetString = sr.ReadToEnd();
+                        sr.Close();
                     }
                     Logger.Debugs(e.Status.ToString());
                     Logger.Debugs(e);
@@ -126,7 +127,7 @@ namespace ServerHelper
                 httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 httpWebRequest.KeepAlive = false;
                 httpWebRequest.ProtocolVersion = HttpVersion.Version11;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 if (WEBPROXY != null)
                 {
@@ -142,8 +143,8 @@ namespace ServerHelper
                 Stream newStream = httpWebRequest.GetRequestStream();
                 newStream.Write(myWriteBuffer, 0, myWriteBuffer.Length);
 
-                WebResponse myWebResponse = httpWebRequest.GetResponse();
                 newStream.Close();
+                WebResponse myWebResponse = httpWebRequest.GetResponse();
                 StreamReader sr = new StreamReader(myWebResponse.GetResponseStream(), Encoding.UTF8);
                 strRetString = sr.ReadToEnd();
                 myWebResponse.Close();
@@ -246,7 +247,7 @@ namespace ServerHelper
                 webRequest.Credentials = CredentialCache.DefaultCredentials;
                 webRequest.KeepAlive = false;
                 webRequest.ProtocolVersion = HttpVersion.Version11;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 if (WEBPROXY != null)
                 {
@@ -338,6 +339,9 @@ namespace ServerHelper
                 Stream stream = webResponse.GetResponseStream();
                 StreamReader streamReader = new StreamReader(stream);
                 strRetString = streamReader.ReadLine();
+                // 只有 status 为 success 才算上传成功
+                errorCode = ErrorCode.FAIL;
+                uploadFileJson.CurrentStates = States.FALL;
                 if (strRetString != "")
                 {
                     JavaScriptSerializer java = new JavaScriptSerializer();
@@ -448,7 +452,7 @@ namespace ServerHelper
                 httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 httpWebRequest.KeepAlive = false;
                 httpWebRequest.ProtocolVersion = HttpVersion.Version11;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 if (WEBPROXY != null)
                 {
@@ -464,8 +468,8 @@ namespace ServerHelper
                 Stream newStream = httpWebRequest.GetRequestStream();
                 newStream.Write(myWriteBuffer, 0, myWriteBuffer.Length);
 
-                WebResponse myWebResponse = httpWebRequest.GetResponse();
                 newStream.Close();
+                WebResponse myWebResponse = httpWebRequest.GetResponse();
                 StreamReader sr = new StreamReader(myWebResponse.GetResponseStream(), Encoding.UTF8);
                 strRetString = sr.ReadToEnd();
                 if (strRetString != "")
@@ -517,6 +521,7 @@ namespace ServerHelper
                     var rsp = e.Response as HttpWebResponse;
                     var sr = new StreamReader(rsp.GetResponseStream(), Encoding.UTF8);
                     strRetString = sr.ReadToEnd();
+                    sr.Close();
                 }
                 else {
                     strRetString = "";
@@ -570,7 +575,7 @@ namespace ServerHelper
                 httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 httpWebRequest.KeepAlive = false;
                 httpWebRequest.ProtocolVersion = HttpVersion.Version11;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 if (WEBPROXY != null)
                 {

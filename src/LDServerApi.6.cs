@@ -343,6 +343,8 @@ namespace ServerHelper
                 {
                     addresswidth = mo["AddressWidth"].ToString();
                 }
+                moc.Dispose();
+                mos.Dispose();
                 return int.Parse(addresswidth);
             }
             catch (Exception e)
@@ -395,6 +397,7 @@ namespace ServerHelper
                     var response = ex.Response as HttpWebResponse;
                     StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     msg = sr.ReadToEnd();
+                    sr.Close();
                 }
                 Logger.Debugs(ex.Status.ToString());
                 Logger.Debugs(ex);
@@ -460,6 +463,7 @@ namespace ServerHelper
                     var response = ex.Response as HttpWebResponse;
                     StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                     msg = sr.ReadToEnd();
+                    sr.Close();
                 }
                 Logger.Debugs(ex.Status.ToString());
                 Logger.Debugs(ex);

@@ -157,14 +157,17 @@ namespace ServerHelper
         private static LDServerApi instance;
 
         /// <summary>
-        /// Each read builds a new object and overwrites the stored one, so two reads never return
-        /// the same instance and handlers attached through one read are absent on the next.
+        /// The first read builds the object; every later read returns that same one, so handlers
+        /// attached through one read are there on the next.
         /// </summary>
         public static LDServerApi Instance
         {
             get
             {
-                instance = new LDServerApi();
+                if (instance == null)
+                {
+                    instance = new LDServerApi();
+                }
 
                 return instance;
             }

@@ -241,29 +241,32 @@ namespace ServerHelper
                 }
                 else
                 {
-                    CacheOneAttachment cacheOneAttachment = FindCacheOneAttachementDicByCacheSafePath(attachmentCacheSafePath);
-                    if (cacheOneAttachment == null)
+                    lock (CacheOneAttachementDic)
                     {
-                        cacheOneAttachment = new CacheOneAttachment()
+                        CacheOneAttachment cacheOneAttachment = FindCacheOneAttachementDicByCacheSafePath(attachmentCacheSafePath);
+                        if (cacheOneAttachment == null)
                         {
-                            CacheBlockAttachmentList = new List<CacheBlockAttachment>()
-                        };
-                        CacheOneAttachementDic.Add(attachmentCacheSafePath, cacheOneAttachment);
-                    }
-                    CacheBlockAttachment cacheBlockAttachment = FindCacheOneAttachmentBySingleCacheSafePath(attachmentCacheSafePathDic[jindex], cacheOneAttachment);
-                    if (cacheBlockAttachment == null)
-                    {
-                        cacheBlockAttachment = new CacheBlockAttachment()
+                            cacheOneAttachment = new CacheOneAttachment()
+                            {
+                                CacheBlockAttachmentList = new List<CacheBlockAttachment>()
+                            };
+                            CacheOneAttachementDic.Add(attachmentCacheSafePath, cacheOneAttachment);
+                        }
+                        CacheBlockAttachment cacheBlockAttachment = FindCacheOneAttachmentBySingleCacheSafePath(attachmentCacheSafePathDic[jindex], cacheOneAttachment);
+                        if (cacheBlockAttachment == null)
                         {
-                            AttachmentCacheSafePath = attachmentCacheSafePath,
-                            SingleAttachmentCacheSafePath = attachmentCacheSafePathDic[jindex],
-                            AttachmentSize = attachmentSize,
-                            SingleBlockIndex = jindex,
-                            SingleUploadFileJsonDic = singleUploadFileJsonDic,
-                            AttachmentDisplayName = attachmentDisplayName,
-                            AttachmentObj = attachmentObj
-                        };
-                        cacheOneAttachment.CacheBlockAttachmentList.Add(cacheBlockAttachment);
+                            cacheBlockAttachment = new CacheBlockAttachment()
+                            {
+                                AttachmentCacheSafePath = attachmentCacheSafePath,
+                                SingleAttachmentCacheSafePath = attachmentCacheSafePathDic[jindex],
+                                AttachmentSize = attachmentSize,
+                                SingleBlockIndex = jindex,
+                                SingleUploadFileJsonDic = singleUploadFileJsonDic,
+                                AttachmentDisplayName = attachmentDisplayName,
+                                AttachmentObj = attachmentObj
+                            };
+                            cacheOneAttachment.CacheBlockAttachmentList.Add(cacheBlockAttachment);
+                        }
                     }
                 }
 
@@ -326,62 +329,65 @@ namespace ServerHelper
             {
                 Logger.Debugs("UpLoad Run : 附件保存复制到本地 成功 ");
                 Logger.Debugs("UpLoad Run : 附件上传到联想网盘开始 ");
-                // The size is cast to int, so an attachment larger than int.MaxValue bytes is
-                // passed on as a wrapped value.
-                returnState = PutFileThread(attachmentCacheSafePath, attachmentCachePath, singleUploadFileJsonDic, saveToSkyPath, attachmentDisplayName, mailItemObj, attachmentObj, (int)attachmentSize, ref returnErrorCode, progressAction);
+                returnState = PutFileThread(attachmentCacheSafePath, attachmentCachePath, singleUploadFileJsonDic, saveToSkyPath, attachmentDisplayName, mailItemObj, attachmentObj, attachmentSize, ref returnErrorCode, progressAction);
                 // When PutFileThread reports AWAIT, this block's part of the upload is done but
                 // the whole file is not, so the thread hands its slot to the first queued block
                 // and returns at once. No callback and no completion event fire on this path; only
                 // the thread that reaches a final state reports.
                 if (returnState == States.AWAIT.ToString())
                 {
-                    CacheOneAttachment waitAttachment = FindCacheOneAttachementDicByCacheSafePath(attachmentCacheSafePath);
-
-                    if (waitAttachment != null && waitAttachment.CacheBlockAttachmentList.Count > 0)
+                    // Blocks may end at the same moment: the queue is read and taken from under
+                    // one lock, so each queued block is started once.
+                    lock (CacheOneAttachementDic)
                     {
-                        // Queued blocks are taken in insertion order, which is ascending block
-                        // index, so waiting blocks start in index order.
-                        CacheBlockAttachment cacheBlockAttachment = waitAttachment.CacheBlockAttachmentList.First();
-                        waitAttachment.CacheBlockAttachmentList.Remove(cacheBlockAttachment);
+                        CacheOneAttachment waitAttachment = FindCacheOneAttachementDicByCacheSafePath(attachmentCacheSafePath);
 
-                        OneThreadAttachment newoneThreadAttachment = FindAttachmentThreadDicByAllCacheSafePath(attachmentCacheSafePath);
-                        // The thread record is looked up first so a record already present for
-                        // this block is reused; otherwise a new one is added so that cancelling
-                        // can find and stop it.
-                        BlockThreadAttachment blockOneAttachment = FindOneThreadAttachmentBySingleCacheSafePath(cacheBlockAttachment.SingleAttachmentCacheSafePath, newoneThreadAttachment);
-                        if (blockOneAttachment == null)
+                        if (waitAttachment != null && waitAttachment.CacheBlockAttachmentList.Count > 0)
                         {
-                            blockOneAttachment = new BlockThreadAttachment()
+                            // Queued blocks are taken in insertion order, which is ascending block
+                            // index, so waiting blocks start in index order.
+                            CacheBlockAttachment cacheBlockAttachment = waitAttachment.CacheBlockAttachmentList.First();
+                            waitAttachment.CacheBlockAttachmentList.Remove(cacheBlockAttachment);
+
+                            OneThreadAttachment newoneThreadAttachment = FindAttachmentThreadDicByAllCacheSafePath(attachmentCacheSafePath);
+                            // The thread record is looked up first so a record already present for
+                            // this block is reused; otherwise a new one is added so that cancelling
+                            // can find and stop it.
+                            BlockThreadAttachment blockOneAttachment = FindOneThreadAttachmentBySingleCacheSafePath(cacheBlockAttachment.SingleAttachmentCacheSafePath, newoneThreadAttachment);
+                            if (blockOneAttachment == null)
                             {
-                                SingleAttachmentCacheSafePath = cacheBlockAttachment.SingleAttachmentCacheSafePath,
-                                BlockThread = new Thread(BeginUploadThreadContent)
-                            };
-                            newoneThreadAttachment.ThreadBlockAttachmentList.Add(blockOneAttachment);
-                        }
+                                blockOneAttachment = new BlockThreadAttachment()
+                                {
+                                    SingleAttachmentCacheSafePath = cacheBlockAttachment.SingleAttachmentCacheSafePath,
+                                    BlockThread = new Thread(BeginUploadThreadContent)
+                                };
+                                newoneThreadAttachment.ThreadBlockAttachmentList.Add(blockOneAttachment);
+                            }
 
-                        object[] newblockparam = new object[]
-                        {
-                        cacheBlockAttachment.AttachmentCacheSafePath,
-                        cacheBlockAttachment.SingleAttachmentCacheSafePath,
-                        cacheBlockAttachment.SingleBlockIndex,
-                        cacheBlockAttachment.SingleUploadFileJsonDic,
-                        cacheBlockAttachment.AttachmentDisplayName,
-                        cacheBlockAttachment.AttachmentObj,
-                        cacheBlockAttachment.AttachmentSize,
-                        saveAction,
-                        failAction,
-                        sucessAction,
-                        progressAction,
-                        mailItemObj,
-                        saveToSkyPath,
-                        pageCode,
-                        validDateTime };
+                            object[] newblockparam = new object[]
+                            {
+                            cacheBlockAttachment.AttachmentCacheSafePath,
+                            cacheBlockAttachment.SingleAttachmentCacheSafePath,
+                            cacheBlockAttachment.SingleBlockIndex,
+                            cacheBlockAttachment.SingleUploadFileJsonDic,
+                            cacheBlockAttachment.AttachmentDisplayName,
+                            cacheBlockAttachment.AttachmentObj,
+                            cacheBlockAttachment.AttachmentSize,
+                            saveAction,
+                            failAction,
+                            sucessAction,
+                            progressAction,
+                            mailItemObj,
+                            saveToSkyPath,
+                            pageCode,
+                            validDateTime };
 
-                        // The new thread gets the same outer parameters as this one, so its
-                        // completion event carries the same mainParams.
-                        object[] newblockMainparam = new object[] { mainParams, newblockparam };
+                            // The new thread gets the same outer parameters as this one, so its
+                            // completion event carries the same mainParams.
+                            object[] newblockMainparam = new object[] { mainParams, newblockparam };
                        
-                        blockOneAttachment.BlockThread.Start(newblockMainparam);
+                            blockOneAttachment.BlockThread.Start(newblockMainparam);
+                        }
                     }
                     return;
                 }
@@ -550,26 +556,34 @@ namespace ServerHelper
         {
             // Each loop only repeats the same key check, so the key is removed on the first pass;
             // an empty dictionary skips its loop.
-            for (int i = AttachmentThreadDic.Count - 1; i >= 0; i--)
+            // Under the lock that hands queued blocks on, so no queued block starts while the
+            // threads are stopped and the queue is cleared.
+            lock (CacheOneAttachementDic)
             {
-                if (AttachmentThreadDic.Keys.Contains(CacheAttachmentSafePath))
+                for (int i = AttachmentThreadDic.Count - 1; i >= 0; i--)
                 {
-                    // The thread list is cleared without stopping the threads, unlike the cancel
-                    // path, which aborts and joins them.
-                    AttachmentThreadDic[CacheAttachmentSafePath].ThreadBlockAttachmentList.Clear();
-                    AttachmentThreadDic.Remove(CacheAttachmentSafePath);
+                    if (AttachmentThreadDic.Keys.Contains(CacheAttachmentSafePath))
+                    {
+                        // The file's other block threads are stopped, as the cancel path does,
+                        // so none goes on uploading untracked once the thread list is cleared.
+                        foreach (BlockThreadAttachment blockThreadAttachment in AttachmentThreadDic[CacheAttachmentSafePath].ThreadBlockAttachmentList.Where(x => x.BlockThread != Thread.CurrentThread))
+                        {
+                            blockThreadAttachment.BlockThread.Abort();
+                        }
+                        AttachmentThreadDic[CacheAttachmentSafePath].ThreadBlockAttachmentList.Clear();
+                        AttachmentThreadDic.Remove(CacheAttachmentSafePath);
+                    }
+                }
+
+                for (int i = CacheOneAttachementDic.Count - 1; i >= 0; i--)
+                {
+                    if (CacheOneAttachementDic.Keys.Contains(CacheAttachmentSafePath))
+                    {
+                        CacheOneAttachementDic[CacheAttachmentSafePath].CacheBlockAttachmentList.Clear();
+                        CacheOneAttachementDic.Remove(CacheAttachmentSafePath);
+                    }
                 }
             }
-
-            for (int i = CacheOneAttachementDic.Count - 1; i >= 0; i--)
-            {
-                if (CacheOneAttachementDic.Keys.Contains(CacheAttachmentSafePath))
-                {
-                    CacheOneAttachementDic[CacheAttachmentSafePath].CacheBlockAttachmentList.Clear();
-                    CacheOneAttachementDic.Remove(CacheAttachmentSafePath);
-                }
-            }
-
 
             for (int i = OneAttachmentDic.Count - 1; i >= 0; i--)
             {

@@ -41,6 +41,7 @@ namespace ServerHelper.JsonModel
         /// 预览地址
         /// </summary>
         private string _preview_url;
+        [DataMember(Name = "preview_url")]
         public string Preview_url
         {
             get { return _preview_url; }

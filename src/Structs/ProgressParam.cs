@@ -13,8 +13,6 @@ namespace ServerHelper.Structs
         private string _outTime;
         /// <summary> 剩余时间 </summary>
         private string _restTime;
-        /// <summary> 附件内部的显示名或文件夹名 </summary>
-        private string _attachmentDisplayName;
         /// <summary> 附表或文件夹已上传字节数（用于统计文件夹上传） </summary>
         private long _NowUploadLength;
         /// <summary> 过去式的附表或文件夹已上传字节数（用于统计文件夹上传） </summary>
@@ -38,11 +36,6 @@ namespace ServerHelper.Structs
         /// 获取或设置剩余时间
         /// </summary>
         public string RestTime { get { return _restTime; } set { _restTime = value; } }
-
-        /// <summary>
-        /// 获取或设置附件内部的显示名
-        /// </summary>
-        public string AttachmentDisplayName { get { return _attachmentDisplayName; } set {  _attachmentDisplayName = value; } }
 
         /// <summary>
         /// 获取或设置当前已上传附件或文件夹大小

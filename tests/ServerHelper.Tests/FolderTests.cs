@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Web.Script.Serialization;
 using ServerHelper.Def;
 using ServerHelper.Enum;
@@ -59,6 +60,10 @@ namespace ServerHelper.Tests
             Assert.Equal(bytes, Download((string)fileData[1]));
             Assert.Same(tag, fileData[2]);
             Assert.Contains("/s/", (string)fileData[3]);
+            Assert.True(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Tls12));
+
+            var missing = Raise(h => Api.BeginGetShareLinkCompleteEvent += h, () => Api.SendGetShareInfo(folder, folder + "/missing.docx", false, PageCode.EvritraExplorerForm, DateTime.MaxValue, tag));
+            Assert.Equal(ErrorCode.ProtocolError, missing.Data);
 
             var dir = Raise(h => Api.BeginGetShareLinkCompleteEvent += h, () => Api.SendGetShareInfo(folder, folder, true, PageCode.EvritraExplorerForm, DateTime.MaxValue));
             Assert.Equal(ErrorCode.Success, dir.Data);
@@ -106,6 +111,7 @@ namespace ServerHelper.Tests
             Assert.Equal(ErrorCode.Success, deleted.Data);
             Assert.Equal(PageCode.EvritraExplorerForm, deleted.UserState);
             Assert.False(Server.FolderExists(StandInFixture.Email, folder + "-new"));
+            Assert.True(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Tls12));
             var gone = Raise(h => Api.BeginGetDeleteFolderCompleteEvent += h, () => Api.SendDeleteFolder(folder + "-new", PageCode.EvritraExplorerForm));
             Assert.Equal(ErrorCode.ProtocolError, gone.Data);
             Assert.Contains("not_found", Body(gone));

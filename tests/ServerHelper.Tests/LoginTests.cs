@@ -21,6 +21,10 @@ namespace ServerHelper.Tests
             Login(StandInFixture.Mobile);
             Assert.Contains("mobile:" + StandInFixture.Mobile, UserInfo());
 
+            // Through Instance, as the add-in does: each read is the object the handler is on.
+            var instance = Raise(h => LDServerApi.Instance.BeginGetLoginCompleteEvent += h, () => LDServerApi.Instance.SendLogin(StandInFixture.Email, StandInFixture.Password, PageCode.ThisAddIn));
+            Assert.Equal(ErrorCode.Success, instance.Data);
+
             var wrong = Raise(h => Api.BeginGetLoginCompleteEvent += h, () => Api.SendLogin(StandInFixture.Email, "wrong", PageCode.ThisAddIn));
             Assert.Equal(ErrorCode.ProtocolError, wrong.Data);
             Assert.Equal(PageCode.ThisAddIn, wrong.UserState);

@@ -22,7 +22,8 @@ namespace ServerHelper.Tests
     {
         public const string Email = "user@example.com";
         public const string Mobile = "13800000000";
-        public const string Password = "secret";
+        /// <summary>With characters that a form body must encode.</summary>
+        public const string Password = "se&c+r%t=1";
         /// <summary>An account of its own for the used-bytes check.</summary>
         public const string Counted = "counted@example.com";
         public const long Quota = 64L * 1024 * 1024;

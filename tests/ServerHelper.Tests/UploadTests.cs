@@ -63,6 +63,7 @@ namespace ServerHelper.Tests
             Assert.Contains("v2/wopi/delivery/", sucess.PreviewLink);
             Assert.Equal(bytes.Length, sucess.AttachmentSize);
             Assert.Equal(100, first.Progress.Last().Value);
+            Assert.Equal("report.pdf", ((ParamBase)first.Progress.Last()).AttachmentDisplayName);
 
             // The same bytes again: the server has both blocks, so none is sent.
             var again = UploadOne(folder, "copy.png", bytes);
@@ -85,7 +86,7 @@ namespace ServerHelper.Tests
 
             var notSaved = UploadOne(folder, "lost.txt", Bytes(100, 13), true, p => false);
             Assert.Equal(ErrorCode.FAIL, notSaved.Event.Data);
-            Assert.Equal("lost.txt", Assert.Single(notSaved.Fails).AttachmentDisplayName);
+            Assert.Equal("lost.txt", ((ParamBase)Assert.Single(notSaved.Fails)).AttachmentDisplayName);
             Assert.Empty(notSaved.Sucesses);
             Assert.Null(Server.ReadFile(StandInFixture.Email, folder + "/lost.txt"));
         }
