@@ -183,7 +183,7 @@ namespace ServerHelper
                 Logger.Debugs(ex);
             }
 
-            FireEvent(d,
+            FireEvent(BeginGetAccountInfoCompleteEvent,
                 new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, strGetAccountInfo, null));
             Logger.Debugs("GetAccountInfo End : 获取AccountInfo信息");
         }
@@ -241,7 +241,7 @@ namespace ServerHelper
                 Logger.Debugs(ex);
             }
 
-            FireEvent(e,
+            FireEvent(BeginGetUserInfoCompleteEvent,
                 new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, strGetUserInfo, null));
             Logger.Debugs("GetUserInfo End : 获取UserInfo信息");
         }
@@ -316,7 +316,7 @@ namespace ServerHelper
             o[0] = strGetTreeInfo;
             o[1] = param[0];
             Logger.Debugs("GetTreeInfo Run : TreeInfo信息成功Event");
-            FireEvent(g,
+            FireEvent(BeginGetTreeInfoCompleteEvent,
                 new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, o, null));
             Logger.Debugs("GetTreeInfo End : 获取TreeInfo信息");
         }
@@ -390,7 +390,7 @@ namespace ServerHelper
             o[1] = strDownloadUrl;
             o[2] = tag;
             o[3] = strPreviewUrl;
-            FireEvent(h,
+            FireEvent(BeginGetShareLinkCompleteEvent,
                 new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, o, null));
         }
 
@@ -543,13 +543,13 @@ namespace ServerHelper
             // single element of the extra array.
             if (returnCode == ErrorCode.Success)
             {
-                FireEvent(i, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, tag, null));
+                FireEvent(BeginGetValidateFileSizeCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, tag, null));
             }
             else
             {
                 var exceptionstr = new object[1];
                 exceptionstr[0] = returnInfo;
-                FireEvent(i, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, tag, exceptionstr));
+                FireEvent(BeginGetValidateFileSizeCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, tag, exceptionstr));
             }
         }
 
@@ -624,13 +624,13 @@ namespace ServerHelper
                 {
                     var exceptionstr = new object[1];
                     exceptionstr[0] = returnInfo;
-                    FireEvent(j, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, exceptionstr));
+                    FireEvent(BeginGetCreateFolderCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, exceptionstr));
                 }
                 else
                 {
                     var exceptionstr = new object[1];
                     exceptionstr[0] = returnInfo;
-                    FireEvent(j, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, exceptionstr));
+                    FireEvent(BeginGetCreateFolderCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, exceptionstr));
                 }
 
                 Logger.Debugs("CreateFolder End...");
@@ -723,13 +723,13 @@ namespace ServerHelper
                 // "" when there is none.
                 if (returnCode == ErrorCode.Success)
                 {
-                    FireEvent(k, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, null));
+                    FireEvent(BeginGetRenameFloderCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, null));
                 }
                 else
                 {
                     var exceptionstr = new object[1];
                     exceptionstr[0] = returnInfo;
-                    FireEvent(k, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, exceptionstr));
+                    FireEvent(BeginGetRenameFloderCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, null, exceptionstr));
                 }
 
                 Logger.Debugs("RenameFolder End...");

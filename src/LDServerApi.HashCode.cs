@@ -84,14 +84,14 @@ namespace ServerHelper
 
                 if (errCode == ErrorCode.Success)
                 {
-                    FireEvent(l, new AsyncEventWithDataArgs<ErrorCode>(errCode,
+                    FireEvent(BeginGetDeleteFolderCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(errCode,
                                       null, false, pageCode));
                 }
                 else
                 {
                     var param1 = new object[1];
                     param1[0] = strRetString;
-                    FireEvent(l, new AsyncEventWithDataArgs<ErrorCode>(errCode,
+                    FireEvent(BeginGetDeleteFolderCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(errCode,
                                       null, false, pageCode,
                                       null, param1));
                 }

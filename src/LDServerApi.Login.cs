@@ -96,7 +96,7 @@ namespace ServerHelper
                 Logger.Debugs(code.ToString());
                 Logger.Debugs(e);
             }
-            FireEvent(n, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
+            FireEvent(BeginGetUpdataDllCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace ServerHelper
                 Logger.Debugs(code.ToString());
                 Logger.Debugs(e);
             }
-            FireEvent(a, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
+            FireEvent(BeginGetLoginCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
             Logger.Debugs("Login End : 验证联想网盘账号登录");
         }
 
@@ -424,7 +424,7 @@ namespace ServerHelper
                 Logger.Debugs(code.ToString());
                 Logger.Debugs(e);
             }
-            FireEvent(a, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
+            FireEvent(BeginGetLoginCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(code, null, false, pageCode, strRets));
             Logger.Debugs("LoginUseCertification End : 验证联想网盘账号登录");
         }
 

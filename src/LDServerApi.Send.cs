@@ -180,7 +180,7 @@ namespace ServerHelper
             }
 
             object[] outArgs = new object[2] { mailitemObj, result };
-            FireEvent(b, new AsyncEventWithDataArgs<ErrorCode>(allErrorCode, null, false, pageCode, outArgs, param));
+            FireEvent(BeginGetUpLoadCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(allErrorCode, null, false, pageCode, outArgs, param));
             Logger.Debugs("UpLoad End : 发送附件的上传 ");
         }
         #endregion

@@ -410,7 +410,7 @@ namespace ServerHelper
                 Logger.Debugs(status.ToString());
                 Logger.Debugs(ex);
             }
-            FireEvent(f, new AsyncEventWithDataArgs<ErrorCode>(status, null, false, pagecode, msg));
+            FireEvent(BeginGetLinkInfoCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(status, null, false, pagecode, msg));
             Logger.Debugs("GetAdminLinkValid End...");
         }
 
@@ -476,7 +476,7 @@ namespace ServerHelper
                 Logger.Debugs(status.ToString());
                 Logger.Debugs(ex);
             }
-            FireEvent(m, new AsyncEventWithDataArgs<ErrorCode>(status, null, false, pagecode, msg));
+            FireEvent(BeginGetVersionCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(status, null, false, pagecode, msg));
         }
         #endregion
     }

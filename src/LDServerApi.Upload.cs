@@ -196,12 +196,12 @@ namespace ServerHelper
             if (errorCode == ErrorCode.Success)
             {
                 Logger.Debugs("UpLoad Run : 附件上传到联想网盘全部成功，获取外链全部成功，发送成功UpLoad Complete Event ");
-                FireEvent(c, new AsyncEventWithDataArgs<ErrorCode>(errorCode, null, false, pageCode, outArgs, param));
+                FireEvent(BeginGetOneUploadCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(errorCode, null, false, pageCode, outArgs, param));
             }
             else
             {
                 Logger.Debugs("UpLoad Run : 附件上传到联想网盘全部成功，获取外链全部成功，发送成功UpLoad Complete Event ");
-                FireEvent(c, new AsyncEventWithDataArgs<ErrorCode>(errorCode, null, false, pageCode, outArgs, param));
+                FireEvent(BeginGetOneUploadCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(errorCode, null, false, pageCode, outArgs, param));
             }
 
             Logger.Debugs("UpLoad End : 发送附件受限制的上传 ");

@@ -19,94 +19,33 @@ namespace ServerHelper
 {
     public partial class LDServerApi : EventRaiserBase, Def.ILDServerApi
     {
-        /// <summary>
-        /// 各异步事件的委托：a 登录 … n 更新Dll，o 多线程上传（按事件声明顺序）
-        /// </summary>
-        private EventHandler<AsyncEventWithDataArgs<ErrorCode>> a, b, c, d, e, f, g, h, i, j, k, l, m, n, o;
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetLoginCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetLoginCompleteEvent
-        {
-            add { a += value; }
-            remove { a -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetUpLoadCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetUpLoadCompleteEvent
-        {
-            add { b += value; }
-            remove { b -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetOneUploadCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetOneUploadCompleteEvent
-        {
-            add { c += value; }
-            remove { c -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetAccountInfoCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetAccountInfoCompleteEvent
-        {
-            add { d += value; }
-            remove { d -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetUserInfoCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetUserInfoCompleteEvent
-        {
-            add { e += value; }
-            remove { e -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetLinkInfoCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetLinkInfoCompleteEvent
-        {
-            add { f += value; }
-            remove { f -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetTreeInfoCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetTreeInfoCompleteEvent
-        {
-            add { g += value; }
-            remove { g -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetShareLinkCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetShareLinkCompleteEvent
-        {
-            add { h += value; }
-            remove { h -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetValidateFileSizeCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetValidateFileSizeCompleteEvent
-        {
-            add { i += value; }
-            remove { i -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetCreateFolderCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetCreateFolderCompleteEvent
-        {
-            add { j += value; }
-            remove { j -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetRenameFloderCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetRenameFloderCompleteEvent
-        {
-            add { k += value; }
-            remove { k -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetDeleteFolderCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetDeleteFolderCompleteEvent
-        {
-            add { l += value; }
-            remove { l -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetVersionCompleteEvent;
 
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetVersionCompleteEvent
-        {
-            add { m += value; }
-            remove { m -= value; }
-        }
-
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetUpdataDllCompleteEvent
-        {
-            add { n += value; }
-            remove { n -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetUpdataDllCompleteEvent;
 
         public CommonHelper.Def.ILogger Logger
         {

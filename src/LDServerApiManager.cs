@@ -19,11 +19,7 @@ namespace ServerHelper
         /// <summary>
         ///  子线程外发全部附件结束的通知耗时最长的子线程上传真实块文件 异步事件
         /// </summary>
-        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetOneUploadThreadCompleteEvent
-        {
-            add { o += value; }
-            remove { o -= value; }
-        }
+        public event EventHandler<AsyncEventWithDataArgs<ErrorCode>> BeginGetOneUploadThreadCompleteEvent;
 
         /// <summary>
         ///  发送一个多线程的文件内容
@@ -539,12 +535,12 @@ namespace ServerHelper
             if (returnErrorCode == ErrorCode.Success)
             {
                 Logger.Debugs("UpLoad Run : 附件上传到联想网盘全部成功，获取外链全部成功，发送成功UpLoad Complete Event ");
-                FireEvent(o, new AsyncEventWithDataArgs<ErrorCode>(returnErrorCode, null, false, pageCode, EndThreadResult, mainParams));
+                FireEvent(BeginGetOneUploadThreadCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnErrorCode, null, false, pageCode, EndThreadResult, mainParams));
             }
             else
             {
                 Logger.Debugs("UpLoad Run : 附件上传到联想网盘全部成功，获取外链全部成功，发送成功UpLoad Complete Event ");
-                FireEvent(o, new AsyncEventWithDataArgs<ErrorCode>(returnErrorCode, null, false, pageCode, EndThreadResult, mainParams));
+                FireEvent(BeginGetOneUploadThreadCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(returnErrorCode, null, false, pageCode, EndThreadResult, mainParams));
             }
             Logger.Debugs("UpLoad End : 发送附件受限制的上传 ");
         }
