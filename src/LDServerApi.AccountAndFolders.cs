@@ -312,12 +312,12 @@ namespace ServerHelper
 
             // The event data is { response text, param[0] }, which lets the listener match the
             // listing to its request.
-            var o = new object[2];
-            o[0] = strGetTreeInfo;
-            o[1] = param[0];
+            var eventData = new object[2];
+            eventData[0] = strGetTreeInfo;
+            eventData[1] = param[0];
             Logger.Debugs("GetTreeInfo Run : TreeInfo信息成功Event");
             FireEvent(BeginGetTreeInfoCompleteEvent,
-                new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, o, null));
+                new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, eventData, null));
             Logger.Debugs("GetTreeInfo End : 获取TreeInfo信息");
         }
 
@@ -385,13 +385,13 @@ namespace ServerHelper
             }
 
             // The event data is { share JSON, download URL, tag, preview URL }.
-            var o = new object[4];
-            o[0] = strShareLink;
-            o[1] = strDownloadUrl;
-            o[2] = tag;
-            o[3] = strPreviewUrl;
+            var eventData = new object[4];
+            eventData[0] = strShareLink;
+            eventData[1] = strDownloadUrl;
+            eventData[2] = tag;
+            eventData[3] = strPreviewUrl;
             FireEvent(BeginGetShareLinkCompleteEvent,
-                new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, o, null));
+                new AsyncEventWithDataArgs<ErrorCode>(returnCode, null, false, pagecode, eventData, null));
         }
 
         private string GetHostContentAddress()

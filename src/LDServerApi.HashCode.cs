@@ -89,11 +89,11 @@ namespace ServerHelper
                 }
                 else
                 {
-                    var param1 = new object[1];
-                    param1[0] = strRetString;
+                    var exceptionstr = new object[1];
+                    exceptionstr[0] = strRetString;
                     FireEvent(BeginGetDeleteFolderCompleteEvent, new AsyncEventWithDataArgs<ErrorCode>(errCode,
                                       null, false, pageCode,
-                                      null, param1));
+                                      null, exceptionstr));
                 }
                 Logger.Debugs("DeleteFodler End...");
             }
@@ -197,8 +197,8 @@ namespace ServerHelper
             }
             if (strRetString != "")
             {
-                JavaScriptSerializer java = new JavaScriptSerializer();
-                var obj = java.Deserialize<Dictionary<string, object>>(strRetString);
+                JavaScriptSerializer serializer = new JavaScriptSerializer();
+                var obj = serializer.Deserialize<Dictionary<string, object>>(strRetString);
                 if (obj != null)
                 {
                     if (obj["upload_id"].ToString() != "" && obj["needed_block"] != (object)"")
@@ -293,7 +293,7 @@ namespace ServerHelper
                     DateTime currentTime = DateTime.Now;
                     var span = currentTime - beginTime;
                     var ts = span.TotalSeconds;
-                    var sss = ts.ToString("F0"); // 已用时间
+                    var outTime = ts.ToString("F0"); // 已用时间
 
                     double resttime = ts * (allFileSize - ((long)allupload + uploadFileJson.UploadFileSize)) / ((long)allupload + uploadFileJson.UploadFileSize);
                     string resttime_ = resttime.ToString("F0"); //剩余时间
@@ -304,7 +304,7 @@ namespace ServerHelper
                         MailitemObj = mailitemObj,
                         AttachmentObj = attachmentObj,
                         Value = pcts,
-                        OutTime = sss,
+                        OutTime = outTime,
                         RestTime = resttime_,
                         NowUploadLength = cnt,
                         PastUploadLength = allupload + uploadFileJson.UploadFileSize,
@@ -344,8 +344,8 @@ namespace ServerHelper
                 uploadFileJson.CurrentStates = States.FALL;
                 if (strRetString != "")
                 {
-                    JavaScriptSerializer java = new JavaScriptSerializer();
-                    var obj = java.Deserialize<Dictionary<string, object>>(strRetString);
+                    JavaScriptSerializer serializer = new JavaScriptSerializer();
+                    var obj = serializer.Deserialize<Dictionary<string, object>>(strRetString);
                     if (obj != null && obj["status"].ToString() == "success")
                     {
                         errorCode = ErrorCode.Success;
@@ -392,9 +392,9 @@ namespace ServerHelper
                     Thread.Sleep(2000);
                     TryTimes--;
                     int pctsFall = (int)(((double)(uploadFileJson.UploadFileSize - allupload) / (double)allFileSize) * 100);
-                    var spnsFall = (DateTime.Now - beginTime).TotalSeconds;
-                    var sssFall = spnsFall.ToString("F0"); // 已用时间
-                    double resttimeFall = spnsFall * (allFileSize - (uploadFileJson.UploadFileSize - allupload)) / (uploadFileJson.UploadFileSize - allupload);
+                    var spanFall = (DateTime.Now - beginTime).TotalSeconds;
+                    var outTimeFall = spanFall.ToString("F0"); // 已用时间
+                    double resttimeFall = spanFall * (allFileSize - (uploadFileJson.UploadFileSize - allupload)) / (uploadFileJson.UploadFileSize - allupload);
                     string resttime_Fall = resttimeFall.ToString("F0"); //剩余时间
                     //计算进度和时间
                     ProgressParam progressParam = new ProgressParam()
@@ -403,13 +403,13 @@ namespace ServerHelper
                         MailitemObj = mailitemObj,
                         AttachmentObj = attachmentObj,
                         Value = pctsFall,
-                        OutTime = sssFall,
+                        OutTime = outTimeFall,
                         RestTime = resttime_Fall,
                         NowUploadLength = -allupload,
                         PastUploadLength = uploadFileJson.UploadFileSize - allupload,
                     };
                     //触发时间显示进度条和速度
-                    if (progressAction != null && spnsFall >= ProgressValueTime)
+                    if (progressAction != null && spanFall >= ProgressValueTime)
                     {
                         uploadFileJson.BeginTime = DateTime.Now;//开始时间置为当前时间
                         progressParam.IsDisplaySpeed = false;
@@ -474,14 +474,14 @@ namespace ServerHelper
                 strRetString = sr.ReadToEnd();
                 if (strRetString != "")
                 {
-                    JavaScriptSerializer java = new JavaScriptSerializer();
-                    var obj = java.Deserialize<metadataResponseJson>(strRetString);
+                    JavaScriptSerializer serializer = new JavaScriptSerializer();
+                    var obj = serializer.Deserialize<metadataResponseJson>(strRetString);
                     if (obj.metadata.result == "success" )
                     {
                         errorCode = ErrorCode.Success;
                         uploadFileJson.CurrentStates = States.SUCESS;
                     }
-                    java = null;
+                    serializer = null;
                 }
 
                 myWebResponse.Close();

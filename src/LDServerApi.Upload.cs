@@ -30,15 +30,15 @@ namespace ServerHelper
         /// [1]     string      attachmentDisplayName       附件显示名
         /// [2]     object      attachmentObj               附件对象
         /// [3]     long        attachmentSize              附件大小
-        /// [4]     Delegate    isSafeAction
+        /// [4]     Delegate    saveAction
         /// [5]     Action      failAction          
         /// [6]     Action      sucessAction      
         /// [7]     Action      progressAction      
         /// [8]     object      mailitemObj                 邮件对象  
-        /// [9]     string      aot_tenancy                 租户
+        /// [9]     string      saveToSkyPath               保存到网盘的目录
         /// [10]    PageCode    pageCode                    当前页面  
         /// [11]    DateTime    validDateTime               有效期  
-        /// [12]    bool        bSwitch                      
+        /// [12]    bool        isCreateLink
         /// </remarks>
         public void UploadOne(params object[] param)
         {
@@ -47,16 +47,16 @@ namespace ServerHelper
             string attachmentDisplayName = param[1] as string;
             object attachmentObj = param[2];
             long attachmentSize = (long)param[3];
-            Func<ParamBase, bool> isSafeAction = param[4] as Func<ParamBase, bool>;
+            Func<ParamBase, bool> saveAction = param[4] as Func<ParamBase, bool>;
             Action<ParamBase> failAction = param[5] as Action<ParamBase>;
             Action<ParamBase> sucessAction = param[6] as Action<ParamBase>;
             Action<ParamBase> progressAction = param[7] as Action<ParamBase>;
             object mailitemObj = param[8];
-            string aot_tenancy = param[9].ToString();
+            string saveToSkyPath = param[9].ToString();
             PageCode pageCode = (PageCode)param[10];
             DateTime validDateTime = (DateTime)param[11];
             string result = "";
-            bool bSwitch = Convert.ToBoolean(param[12]);
+            bool isCreateLink = Convert.ToBoolean(param[12]);
 
             Logger.Debugs("UploadOne Begin : 发送附件的上传 ");
             Logger.Debugs("UpLoad Begin : 发送附件的上传 ");
@@ -67,7 +67,7 @@ namespace ServerHelper
 
             //附件的上传
             Logger.DebugsUploadLittle("MailItem : " + mailitemObj.GetHashCode() + "Attachment : " + attachmentObj.GetHashCode() + "附件开始 块 : " + attachmentCacheSafePath + " ：时间 : " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff"));
-            bool saveFile = isSafeAction(saveParam);
+            bool saveFile = saveAction(saveParam);
             Logger.DebugsUploadLittle("MailItem : " + mailitemObj.GetHashCode() + "Attachment : " + attachmentObj.GetHashCode() + "附件开始 块 : " + attachmentCacheSafePath + " ：时间 : " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff"));
 
             if (saveFile)
@@ -75,7 +75,7 @@ namespace ServerHelper
                 Logger.Debugs("UpLoad Run : 附件保存复制到本地 成功 ");
                 Logger.Debugs("UpLoad Run : 附件上传到联想网盘开始 ");
 
-                result = PutFile(attachmentCachePath, saveToSkyPath: aot_tenancy, attachmentDisplayName: attachmentDisplayName, mailitemObj: mailitemObj, attachmentObj: attachmentObj, errorCode: ref errorCode, progressAction: progressAction);
+                result = PutFile(attachmentCachePath, saveToSkyPath: saveToSkyPath, attachmentDisplayName: attachmentDisplayName, mailitemObj: mailitemObj, attachmentObj: attachmentObj, errorCode: ref errorCode, progressAction: progressAction);
 
                 if (result != "sucess")
                 {
@@ -90,10 +90,10 @@ namespace ServerHelper
                 }
                 else
                 {
-                    if (bSwitch)
+                    if (isCreateLink)
                     {
                         Logger.Debugs("UpLoad Run : 附件上传到联想网盘成功，开始获取外链 ");
-                        string targetFilename = aot_tenancy;
+                        string targetFilename = saveToSkyPath;
                         targetFilename = this.URLEncode(targetFilename + "/" + attachmentDisplayName);
 
                         string mUrl = CreateShareLink(strFileName: targetFilename, errorcode: ref errorCode, validDateTime: validDateTime);
@@ -298,8 +298,8 @@ namespace ServerHelper
         private string toSha256(byte[] data)
         {
             string retval = "";
-            SHA256Managed SHhash = new SHA256Managed();
-            byte[] hashValue = SHhash.ComputeHash(data);
+            SHA256Managed sha256 = new SHA256Managed();
+            byte[] hashValue = sha256.ComputeHash(data);
             for (int i = 0; i < hashValue.Count(); i++)
             {
                 retval += string.Format("{0:x2}", hashValue[i]);

@@ -72,14 +72,14 @@ namespace ServerHelper
                 while (oneThreadAttachment.ThreadBlockAttachmentList.Count > 0)
                 {
 
-                    int blcokIndex = oneThreadAttachment.ThreadBlockAttachmentList.Count - 1;
-                    BlockThreadAttachment blockOneAttachment = oneThreadAttachment.ThreadBlockAttachmentList[blcokIndex];
+                    int blockIndex = oneThreadAttachment.ThreadBlockAttachmentList.Count - 1;
+                    BlockThreadAttachment blockOneAttachment = oneThreadAttachment.ThreadBlockAttachmentList[blockIndex];
                     if (blockOneAttachment != null)
                     {
-                        oneThreadAttachment.ThreadBlockAttachmentList[blcokIndex].BlockThread.Abort();
-                        oneThreadAttachment.ThreadBlockAttachmentList[blcokIndex].BlockThread.Join();
+                        oneThreadAttachment.ThreadBlockAttachmentList[blockIndex].BlockThread.Abort();
+                        oneThreadAttachment.ThreadBlockAttachmentList[blockIndex].BlockThread.Join();
                         System.GC.Collect();
-                        oneThreadAttachment.ThreadBlockAttachmentList.RemoveAt(blcokIndex);
+                        oneThreadAttachment.ThreadBlockAttachmentList.RemoveAt(blockIndex);
                     }
                 }
                 if (AttachmentThreadDic.Keys.Contains(attachmentCachePath))
@@ -136,7 +136,7 @@ namespace ServerHelper
         /// <summary>
         /// 发送附件的多线程异步线程
         /// </summary>
-        public void UploadOneThread(object mainParamparams, object[] param)
+        public void UploadOneThread(object mainParam, object[] param)
         {
             string attachmentCacheSafePath = param[0] as string;
             Dictionary<int, string> attachmentCacheSafePathDic = param[1] as Dictionary<int, string>;
@@ -231,7 +231,7 @@ namespace ServerHelper
                     // The thread argument is a pair: the caller's outer parameters at index 0 and
                     // the block parameters at index 1, in the order BeginUploadThreadContent reads
                     // them.
-                    object[] blockMainparam = new object[] { mainParamparams, blockparam };
+                    object[] blockMainparam = new object[] { mainParam, blockparam };
                     blockOneAttachment.BlockThread.Start(blockMainparam);
 
                 }
@@ -411,12 +411,12 @@ namespace ServerHelper
                 else
                 {
                     Logger.Debugs("UpLoad Run : 附件上传到联想网盘成功，开始获取外链 ");
-                    string UploadPageCode = saveToSkyPath;
+                    string targetFilename = saveToSkyPath;
                     // The share-link request uses the encoded full drive path, which is the target
                     // folder plus the display name joined by "/".
-                    UploadPageCode = URLEncode(UploadPageCode + "/" + attachmentDisplayName);
+                    targetFilename = URLEncode(targetFilename + "/" + attachmentDisplayName);
                     // 获取外链
-                    string OutLink = CreateShareLink(UploadPageCode, ref returnErrorCode,  validDateTime);
+                    string OutLink = CreateShareLink(targetFilename, ref returnErrorCode,  validDateTime);
                     // An empty string from CreateShareLink means failure; a non-empty result is
                     // parsed as ShareLinkJson JSON.
                     if (OutLink == "")
