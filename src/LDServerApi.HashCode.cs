@@ -136,7 +136,7 @@ namespace ServerHelper
 
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-                httpWebRequest.UserAgent = OutlookPluginVersion + "_" + OutlookVersion + "_" + SystemVersion; ;
+                httpWebRequest.UserAgent = OutlookPluginVersion + "_" + OutlookVersion + "_" + SystemVersion;
                 httpWebRequest.Headers.Set(HttpRequestHeader.Cookie, m_strCookie);
                 httpWebRequest.ContentLength = postData.Length;
                 byte[] myWriteBuffer = Encoding.UTF8.GetBytes(postData);
@@ -259,7 +259,7 @@ namespace ServerHelper
 
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/x-www-form-urlencoded";
-                webRequest.UserAgent = OutlookPluginVersion + "_" + OutlookVersion + "_" + SystemVersion; ;
+                webRequest.UserAgent = OutlookPluginVersion + "_" + OutlookVersion + "_" + SystemVersion;
                 webRequest.Headers.Set(HttpRequestHeader.Cookie, m_strCookie);
                 webRequest.ContentLength = fileContent.Length;
                 webRequest.AllowWriteStreamBuffering = false;
@@ -289,13 +289,13 @@ namespace ServerHelper
                 {
                     newStream.Write(sourceArray, 0, cnt);
                     allupload = allupload + cnt;
-                    int pcts = (int)(((double)allupload + uploadFileJson.UploadFileSize) / (double)allFileSize * 100);
+                    int pcts = (int)(((double)allupload + uploadFileJson.UploadFileSize) / allFileSize * 100);
                     DateTime currentTime = DateTime.Now;
                     var span = currentTime - beginTime;
                     var ts = span.TotalSeconds;
                     var outTime = ts.ToString("F0"); // 已用时间
 
-                    double resttime = ts * (allFileSize - ((long)allupload + uploadFileJson.UploadFileSize)) / ((long)allupload + uploadFileJson.UploadFileSize);
+                    double resttime = ts * (allFileSize - (allupload + uploadFileJson.UploadFileSize)) / (allupload + uploadFileJson.UploadFileSize);
                     string resttime_ = resttime.ToString("F0"); //剩余时间
                     //计算进度和时间
                     ProgressParam progressParam = new ProgressParam()
@@ -391,7 +391,7 @@ namespace ServerHelper
                 {
                     Thread.Sleep(2000);
                     TryTimes--;
-                    int pctsFall = (int)(((double)(uploadFileJson.UploadFileSize - allupload) / (double)allFileSize) * 100);
+                    int pctsFall = (int)(((double)(uploadFileJson.UploadFileSize - allupload) / allFileSize) * 100);
                     var spanFall = (DateTime.Now - beginTime).TotalSeconds;
                     var outTimeFall = spanFall.ToString("F0"); // 已用时间
                     double resttimeFall = spanFall * (allFileSize - (uploadFileJson.UploadFileSize - allupload)) / (uploadFileJson.UploadFileSize - allupload);
@@ -481,7 +481,6 @@ namespace ServerHelper
                         errorCode = ErrorCode.Success;
                         uploadFileJson.CurrentStates = States.SUCESS;
                     }
-                    serializer = null;
                 }
 
                 myWebResponse.Close();

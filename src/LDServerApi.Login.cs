@@ -63,7 +63,7 @@ namespace ServerHelper
                         stream.Write(bufferbyte, 0, iStep);
                         iStep = dataStream.Read(bufferbyte, 0, bufferbyte.Length);
 
-                        int value = (int) (((float) SumCount / (float) len) * 100);
+                        int value = (int) (((float) SumCount / len) * 100);
                         // 没有 Content-Length 时长度为 -1，不报进度
                         if (updataDelegate != null && len > 0)
                             updataDelegate(new SucessUpdateParam() {SucessCount = value});

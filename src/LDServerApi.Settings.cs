@@ -381,7 +381,6 @@ namespace ServerHelper
                 request.Method = "GET";
                 request.UserAgent = LDServerApi.OutlookPluginVersion + "_" + LDServerApi.OutlookVersion + "_" + LDServerApi.SystemVersion;
                 request.Headers.Set(HttpRequestHeader.Cookie, m_strCookie);
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                 WebResponse wr = request.GetResponse();
                 StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8);
                 msg = sr.ReadToEnd();
@@ -438,7 +437,6 @@ namespace ServerHelper
                     //修改代理信息
                     SetProxy(ref request);
                 }
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                 WebResponse wr = request.GetResponse();
                 StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8);
                 msg = sr.ReadToEnd();

@@ -93,8 +93,7 @@ namespace ServerHelper
                     if (isCreateLink)
                     {
                         Logger.Debugs("UpLoad Run : 附件上传到联想网盘成功，开始获取外链 ");
-                        string targetFilename = saveToSkyPath;
-                        targetFilename = this.URLEncode(targetFilename + "/" + attachmentDisplayName);
+                        string targetFilename = this.URLEncode(saveToSkyPath + "/" + attachmentDisplayName);
 
                         string mUrl = CreateShareLink(strFileName: targetFilename, errorcode: ref errorCode, validDateTime: validDateTime);
 
@@ -257,14 +256,12 @@ namespace ServerHelper
                 
                 if (isdoc)
                 {
-                    string uriatg = HOST_CONTENT;
-                    result = uriatg + "v2/wopi/delivery/{0}/?mimetype=.{1}&delivery_token=";
+                    result = HOST_CONTENT + "v2/wopi/delivery/{0}/?mimetype=.{1}&delivery_token=";
                     result = string.Format(result, deliveryCode, type);
                 }
                 else
                 {
-                    string uriatg = HOST;
-                    result = uriatg + "thumbs.html?delivery_code=" + deliveryCode + "&fromoutlook=true";
+                    result = HOST + "thumbs.html?delivery_code=" + deliveryCode + "&fromoutlook=true";
                 }
                 
                 
@@ -347,7 +344,7 @@ namespace ServerHelper
 
             try
             {
-                int bufferlen = Convert.ToInt32(BlockLength); //设置4M一块 
+                int bufferlen = BlockLength; //设置4M一块 
 
                 byte[] buffer = new byte[bufferlen];
 
@@ -420,7 +417,7 @@ namespace ServerHelper
                         uploadSingleFile.UploadFileSize += length;
 
 
-                        int value = (int)(((double)uploadSingleFile.UploadFileSize / (double)uploadSingleFile.AttachmentSize) * 100);
+                        int value = (int)(((double)uploadSingleFile.UploadFileSize / uploadSingleFile.AttachmentSize) * 100);
                         var dateTimeNow = DateTime.Now;
                         TimeSpan ts = dateTimeNow - BeginTime;
 

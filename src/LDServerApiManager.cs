@@ -411,10 +411,9 @@ namespace ServerHelper
                 else
                 {
                     Logger.Debugs("UpLoad Run : 附件上传到联想网盘成功，开始获取外链 ");
-                    string targetFilename = saveToSkyPath;
                     // The share-link request uses the encoded full drive path, which is the target
                     // folder plus the display name joined by "/".
-                    targetFilename = URLEncode(targetFilename + "/" + attachmentDisplayName);
+                    string targetFilename = URLEncode(saveToSkyPath + "/" + attachmentDisplayName);
                     // 获取外链
                     string OutLink = CreateShareLink(targetFilename, ref returnErrorCode,  validDateTime);
                     // An empty string from CreateShareLink means failure; a non-empty result is
